@@ -81,7 +81,7 @@ namespace Agent.DL
 
         public bool isDBFFileExists(string filename)
         {
-            string fullPath = string.Format(@"{0}\{1}", _dbfExportFolder, filename);
+            string fullPath = System.IO.Path.Combine(_dbfExportFolder, filename);
             return System.IO.File.Exists(fullPath);
         }
 
