@@ -118,6 +118,7 @@ DRFAXNO=?, DRMOBILE=?, DRPRESCTYP=? WHERE RTRIM(DRCODE) =?";
 
         private void addParameters(OleDbCommand cmd, bool isNewPatient)
         {
+            cmd.Parameters.Clear();
             if (isNewPatient)
             {
                 cmd.Parameters.Add(new OleDbParameter("DRCODE", OleDbType.VarChar));

@@ -41,11 +41,13 @@ namespace Agent.DL
 
             string sql = "INSERT INTO NURSING (NCODE, NNAME) VALUES (?, ?)";
             cmdInsert.CommandText = sql;
+            cmdInsert.Parameters.Clear();
             cmdInsert.Parameters.Add(new OleDbParameter("p1", OleDbType.VarChar));
             cmdInsert.Parameters.Add(new OleDbParameter("p2", OleDbType.VarChar));
 
             string sqlExists = "UPDATE NURSING SET NNAME = ? WHERE RTRIM(NCODE) = ?";
             cmdUpdate.CommandText = sqlExists;
+            cmdUpdate.Parameters.Clear();
             cmdUpdate.Parameters.Add(new OleDbParameter("p1", OleDbType.VarChar));
             cmdUpdate.Parameters.Add(new OleDbParameter("p2", OleDbType.VarChar));
 

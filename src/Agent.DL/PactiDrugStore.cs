@@ -38,7 +38,7 @@ namespace Agent.DL
                 return drug;
             }
 
-            if(script.AUSTR.Trim().Length < 3){
+            if(!string.IsNullOrWhiteSpace(script.AUSTR) && script.AUSTR.Trim().Length < 3){
                 return drug;
             }
 

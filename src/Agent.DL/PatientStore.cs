@@ -89,6 +89,7 @@ PNOTES=? , PSTATUS=? WHERE PNUMBER = ?";
             addParameters(cmdUpdate, false);
             _resetProgressbar(patients.Count());
 
+            DLResponse response = new DLResponse();
             bool check_is_new;
             foreach (Patient patient in patients)
             {
@@ -101,18 +102,19 @@ PNOTES=? , PSTATUS=? WHERE PNUMBER = ?";
                 if (check_is_new)
                 {
                     
-                    setValueToCmd(cmdInsert, patient, check_is_new);
+                    setValueToCmd(cmdInsert, patient, check_is_new, response);
                 }
                 else
                 {
-                    setValueToCmd(cmdUpdate, patient, check_is_new);
+                    setValueToCmd(cmdUpdate, patient, check_is_new, response);
                 }
             }
-            return new DLResponse();
+            return response;
         }
 
         private void addParameters(OleDbCommand cmd, bool isNewPatient)
         {
+            cmd.Parameters.Clear();
             if (isNewPatient)
             {
                 cmd.Parameters.Add(new OleDbParameter("PNUMBER", OleDbType.Integer));
@@ -144,7 +146,7 @@ PNOTES=? , PSTATUS=? WHERE PNUMBER = ?";
             }
         }
 
-        private void setValueToCmd(OleDbCommand cmd, Patient p, bool isNewPatient)
+        private void setValueToCmd(OleDbCommand cmd, Patient p, bool isNewPatient, DLResponse response)
         {
             if (isNewPatient)
             {
@@ -189,6 +191,8 @@ PNOTES=? , PSTATUS=? WHERE PNUMBER = ?";
             {
                 logger.Error(ex.Message);
                 logger.Debug(p.ToString());
+                response.ReturnCode = -1;
+                response.Message = ex.Message;
             }
            
         }

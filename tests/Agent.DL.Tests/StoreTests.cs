@@ -37,7 +37,7 @@ namespace Agent.DL.Tests
             Patient bob = new Patient() { PatientId = 2, FirstName = "Bob", LastName = "Day", Postcode = "6000" };
             using (PatientStore store = new PatientStore(_connection, _folder))
             {
-                store.Save(new List<Patient>() { ann, bob });
+                Assert.Equal(0, store.Save(new List<Patient>() { ann, bob }).ReturnCode);
             }
             ann.FirstName = "Anne";
             using (PatientStore store = new PatientStore(_connection, _folder))
@@ -47,6 +47,15 @@ namespace Agent.DL.Tests
 
             Assert.Equal(new[] { "1 Anne 0800", "2 Bob 6000" }, Column(_connection, "SELECT PNUMBER || ' ' || PFIRSTNAME || ' ' || PPOSTCODE FROM PATIENT ORDER BY PNUMBER"));
             Assert.Equal(new[] { "PNUMBER" }, Column(_connection, "SELECT name FROM PATIENT.sqlite_master WHERE type = 'index'"));
+
+            string oldFolder = Path.Combine(_folder, "old");
+            string oldConnection = "Provider=VFPOLEDB.1;Data Source=" + oldFolder;
+            Directory.CreateDirectory(oldFolder);
+            Execute(oldConnection, "CREATE TABLE PATIENT (PNUMBER N(20,0), PSURNAME C(50))");
+            using (PatientStore store = new PatientStore(oldConnection, oldFolder))
+            {
+                Assert.Equal(-1, store.Save(new List<Patient>() { ann }).ReturnCode);
+            }
         }
 
         [Fact]
@@ -122,6 +131,7 @@ namespace Agent.DL.Tests
                 Assert.Equal("PANA500", store.FindDrug(new Script() { AUSTR = "000", Barcode = "9300000000001" }).DrugCode);
                 Assert.Null(store.FindDrug(new Script() { AUSTR = "000", Barcode = "000" }));
                 Assert.Null(store.FindDrug(new Script() { AUSTR = "12", Barcode = "9300000000001" }));
+                Assert.Equal("PANA500", store.FindDrug(new Script() { Barcode = "9300000000001" }).DrugCode);
                 Assert.Null(store.FindDrug(new Script()));
             }
         }
