@@ -235,6 +235,4 @@ AUSTR=?, BARCODE=?, SRXDATE=? WHERE SRXNO=?";
 				cmd.Parameters.Add(new OleDbParameter("SRXNO", System.Data.OleDb.OleDbType.Decimal));
 		}
 	}
-
-	public delegate void UpdateEventHandler(object sender, EventArgs e);
 }
