@@ -35,13 +35,13 @@ DRFAXNO  C(50), DRMOBILE  C(50), DRPRESCTYP  C(50))";
             return new DLResponse();
         }
 
-        private bool isNewRow(Doctor p)
+        private bool isNewRow(Doctor doctor)
         {
             bool is_new = true;
             cmdSelect.CommandText = "select DRCODE FROM DOCTOR WHERE RTRIM(DRCODE) = ?";
             cmdSelect.Parameters.Clear();
             cmdSelect.Parameters.Add(new OleDbParameter("p1", OleDbType.VarChar));
-            cmdSelect.Parameters["p1"].Value = p.Code;
+            cmdSelect.Parameters["p1"].Value = doctor.Code;
 
             OleDbDataReader rdr = cmdSelect.ExecuteReader();
             if (rdr.Read())
@@ -95,31 +95,31 @@ DRFAXNO=?, DRMOBILE=?, DRPRESCTYP=? WHERE RTRIM(DRCODE) =?";
             return new DLResponse();
         }
 
-        private void setValueToCmd(OleDbCommand cmd, Doctor f, bool isNew)
+        private void setValueToCmd(OleDbCommand cmd, Doctor doctor, bool isNew)
         {
             if (isNew)
             {   
-                cmd.Parameters["DRCODE"].Value = f.Code;
+                cmd.Parameters["DRCODE"].Value = doctor.Code;
             }
-            cmd.Parameters["DRSNAME"].Value = f.LastName;
-            cmd.Parameters["DRFNAME"].Value = f.FirstName;
-            cmd.Parameters["DRADDRESS"].Value = f.Address;
-            cmd.Parameters["DRPHONENO"].Value = f.PhoneNumber;
-            cmd.Parameters["DRFAXNO"].Value = f.FaxNumber;
+            cmd.Parameters["DRSNAME"].Value = doctor.LastName;
+            cmd.Parameters["DRFNAME"].Value = doctor.FirstName;
+            cmd.Parameters["DRADDRESS"].Value = doctor.Address;
+            cmd.Parameters["DRPHONENO"].Value = doctor.PhoneNumber;
+            cmd.Parameters["DRFAXNO"].Value = doctor.FaxNumber;
             cmd.Parameters["DRMOBILE"].Value = "";
-            cmd.Parameters["DRPRESCTYP"].Value = f.RegistrationNumber;
+            cmd.Parameters["DRPRESCTYP"].Value = doctor.RegistrationNumber;
 
             if (!isNew)
             {
-                cmd.Parameters["DRCODE"].Value = f.Code;
+                cmd.Parameters["DRCODE"].Value = doctor.Code;
             }
             cmd.ExecuteNonQuery();
         }
 
-        private void addParameters(OleDbCommand cmd, bool isNewPatient)
+        private void addParameters(OleDbCommand cmd, bool isNew)
         {
             cmd.Parameters.Clear();
-            if (isNewPatient)
+            if (isNew)
             {
                 cmd.Parameters.Add(new OleDbParameter("DRCODE", OleDbType.VarChar));
             }
@@ -130,7 +130,7 @@ DRFAXNO=?, DRMOBILE=?, DRPRESCTYP=? WHERE RTRIM(DRCODE) =?";
             cmd.Parameters.Add(new OleDbParameter("DRFAXNO", OleDbType.VarChar));
             cmd.Parameters.Add(new OleDbParameter("DRMOBILE", OleDbType.VarChar));
             cmd.Parameters.Add(new OleDbParameter("DRPRESCTYP", OleDbType.VarChar));
-            if (!isNewPatient)
+            if (!isNew)
             {
                 cmd.Parameters.Add(new OleDbParameter("DRCODE", OleDbType.VarChar));
             }

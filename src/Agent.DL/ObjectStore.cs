@@ -93,16 +93,16 @@ namespace Agent.DL
 
         protected Agent.Models.PAgentEventArgs _postMessage(string msg)
         {
-            Agent.Models.PAgentEventArgs eagrs = new Agent.Models.PAgentEventArgs();
+            Agent.Models.PAgentEventArgs eventArgs = new Agent.Models.PAgentEventArgs();
             if (progressbarMaxValue > 0)
             {
-                eagrs.Message = String.Format("{0}/{1} {2}", progressbarValue, progressbarMaxValue, msg);
+                eventArgs.Message = String.Format("{0}/{1} {2}", progressbarValue, progressbarMaxValue, msg);
             }
             else
             {
-                eagrs.Message = msg;
+                eventArgs.Message = msg;
             }
-            return eagrs;
+            return eventArgs;
         }
 
         protected void _resetProgressbar(int maxValue)

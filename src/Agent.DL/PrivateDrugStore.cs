@@ -37,12 +37,12 @@ DCODE C(12), DNAME C(42), DFORMABB C(20), DSTRENGTH C(20), DGLCODE C(12), DGENNA
             return new DLResponse();
         }
 
-        private bool isNewRow(Drug p)
+        private bool isNewRow(Drug drug)
         {
             bool isNew = true;
             cmdSelect.CommandText = "SELECT DCODE FROM DRUGPRIV WHERE DCODE = ?";
             cmdSelect.Parameters.Clear();
-            cmdSelect.Parameters.Add(new OleDbParameter("DCODE", OleDbType.VarChar)).Value = p.Code.Trim();
+            cmdSelect.Parameters.Add(new OleDbParameter("DCODE", OleDbType.VarChar)).Value = drug.Code.Trim();
             OleDbDataReader dr = cmdSelect.ExecuteReader();
             if (dr.Read())
             {
@@ -85,24 +85,24 @@ DAUSREGNO=? WHERE DCODE=?";
                 setValueToCmd(cmdUpdate, drug, isNew);
         }
 
-        private void setValueToCmd(OleDbCommand cmd, Drug f, bool isNew)
+        private void setValueToCmd(OleDbCommand cmd, Drug drug, bool isNew)
         {
             if (isNew)
-                cmd.Parameters["DCODE"].Value = f.Code;  //primary, do not update
+                cmd.Parameters["DCODE"].Value = drug.Code;  //primary, do not update
 
-            cmd.Parameters["DNAME"].Value = f.DrugName;
-            cmd.Parameters["DFORMABB"].Value = f.Form;
-            cmd.Parameters["DSTRENGTH"].Value = f.Strength;
-            cmd.Parameters["DGLCODE"].Value = f.GenericCode;
-            cmd.Parameters["DGENNAME"].Value = f.AltName;
+            cmd.Parameters["DNAME"].Value = drug.DrugName;
+            cmd.Parameters["DFORMABB"].Value = drug.Form;
+            cmd.Parameters["DSTRENGTH"].Value = drug.Strength;
+            cmd.Parameters["DGLCODE"].Value = drug.GenericCode;
+            cmd.Parameters["DGENNAME"].Value = drug.AltName;
             cmd.Parameters["DSTATUS"].Value = "A";
-            cmd.Parameters["DSCHEDULE"].Value = f.Schedule;
-            cmd.Parameters["DAPNCODE1"].Value = f.Barcode;
-            cmd.Parameters["DPACKSIZE"].Value = f.PackSize;
-            cmd.Parameters["DAUSREGNO"].Value = f.AUSTR;
+            cmd.Parameters["DSCHEDULE"].Value = drug.Schedule;
+            cmd.Parameters["DAPNCODE1"].Value = drug.Barcode;
+            cmd.Parameters["DPACKSIZE"].Value = drug.PackSize;
+            cmd.Parameters["DAUSREGNO"].Value = drug.AUSTR;
 
             if (!isNew)
-                cmd.Parameters["DCODE"].Value = f.Code;  //where condition last
+                cmd.Parameters["DCODE"].Value = drug.Code;  //where condition last
             cmd.ExecuteNonQuery();
         }
 

@@ -46,10 +46,10 @@ AUSTR C(20), BARCODE C(50), SGENCODE C(12), SRXDATE D
 			return new DLResponse();
 		}
 
-		private bool isNewRow(Script p)
+		private bool isNewRow(Script script)
 		{
 			bool isNew = true;
-			cmdSelect.CommandText = string.Format("select SRXNO FROM SCRIPT WHERE SRXNO = {0}", p.ScriptNumber);
+			cmdSelect.CommandText = string.Format("select SRXNO FROM SCRIPT WHERE SRXNO = {0}", script.ScriptNumber);
 			OleDbDataReader dr = cmdSelect.ExecuteReader();
 			if (dr.Read())
 			{
@@ -135,73 +135,73 @@ AUSTR=?, BARCODE=?, SRXDATE=? WHERE SRXNO=?";
             bool isNew;
             MasterDrug md;
 
-			foreach (Script f in scripts)
+			foreach (Script script in scripts)
 			{
-				OnUpdated(_postMessage(string.Format("Writing script {0}", f.DrugName)));
+				OnUpdated(_postMessage(string.Format("Writing script {0}", script.DrugName)));
 				_moveProgressbar();
                 try
                 {
-                    md = practiDrugStore.FindDrug(f);
+                    md = practiDrugStore.FindDrug(script);
                     
                     if (md == null)
                     {
-                        privateDrugStore.Add(f.Drug);
+                        privateDrugStore.Add(script.Drug);
                     }
                     else
                     {
-                        f.DrugCode = md.DrugCode;
+                        script.DrugCode = md.DrugCode;
                     }
 
-                    if (!f.DateDispensed.HasValue)
+                    if (!script.DateDispensed.HasValue)
                     {
-                        logger.Debug("script missing dateDispensed. skip", f.ScriptNumber);
+                        logger.Debug("script missing dateDispensed. skip", script.ScriptNumber);
                         continue;
                     }
 
-                    isNew = isNewRow(f);
+                    isNew = isNewRow(script);
                     if (isNew)
-                        setValueToCmd(cmdInsert, f, isNew);
+                        setValueToCmd(cmdInsert, script, isNew);
                     else
-                        setValueToCmd(cmdUpdate, f, isNew);
+                        setValueToCmd(cmdUpdate, script, isNew);
                 }
 				catch (Exception ex)
 				{
                     logger.Error(ex.Message);
-                    logger.Debug(f.ToString());
+                    logger.Debug(script.ToString());
 				}
 			}
 			privateDrugStore.Dispose();
 			return new DLResponse();
 		}
 
-		private void setValueToCmd(OleDbCommand cmd, Script f, bool isNew)
+		private void setValueToCmd(OleDbCommand cmd, Script script, bool isNew)
 		{
 			if (isNew)
-				cmd.Parameters["SRXNO"].Value = f.ScriptNumber;
+				cmd.Parameters["SRXNO"].Value = script.ScriptNumber;
 
-			cmd.Parameters["SPATNO"].Value = f.PatientId;
-			cmd.Parameters["SDISPDATE"].Value = f.DateDispensed.Value.Date;
-			cmd.Parameters["SDRUGCODE"].Value = f.DrugCode;
-			cmd.Parameters["SDRUGDESC"].Value = f.DrugName;
-			cmd.Parameters["SALTDESC"].Value = f.Drug.AltName;
-			cmd.Parameters["SSIGS"].Value = f.Direction1;
-			cmd.Parameters["SSTATUS"].Value = f.Status;
-			cmd.Parameters["SQTY"].Value = f.Qty;
+			cmd.Parameters["SPATNO"].Value = script.PatientId;
+			cmd.Parameters["SDISPDATE"].Value = script.DateDispensed.Value.Date;
+			cmd.Parameters["SDRUGCODE"].Value = script.DrugCode;
+			cmd.Parameters["SDRUGDESC"].Value = script.DrugName;
+			cmd.Parameters["SALTDESC"].Value = script.Drug.AltName;
+			cmd.Parameters["SSIGS"].Value = script.Direction1;
+			cmd.Parameters["SSTATUS"].Value = script.Status;
+			cmd.Parameters["SQTY"].Value = script.Qty;
 			cmd.Parameters["SRPTNO"].Value = "";
-			cmd.Parameters["SMAXDISP"].Value = f.NumOfRepeats;
-			cmd.Parameters["SDISPNO"].Value = f.DispenseNo;
-			cmd.Parameters["STYPE"].Value = f.Type;
-			cmd.Parameters["SORIGRXNO"].Value = f.PreviousScriptNumber;
-			cmd.Parameters["AUSTR"].Value = f.AUSTR;
-			cmd.Parameters["BARCODE"].Value = f.Barcode;
+			cmd.Parameters["SMAXDISP"].Value = script.NumOfRepeats;
+			cmd.Parameters["SDISPNO"].Value = script.DispenseNo;
+			cmd.Parameters["STYPE"].Value = script.Type;
+			cmd.Parameters["SORIGRXNO"].Value = script.PreviousScriptNumber;
+			cmd.Parameters["AUSTR"].Value = script.AUSTR;
+			cmd.Parameters["BARCODE"].Value = script.Barcode;
 
-            if (f.DateScripted != null)
-                cmd.Parameters["SRXDATE"].Value = f.DateScripted.Value.Date;
+            if (script.DateScripted != null)
+                cmd.Parameters["SRXDATE"].Value = script.DateScripted.Value.Date;
             else
                 cmd.Parameters["SRXDATE"].Value = new DateTime(1899, 12, 31);
 
 			if (!isNew)
-				cmd.Parameters["SRXNO"].Value = f.ScriptNumber; //where condition last
+				cmd.Parameters["SRXNO"].Value = script.ScriptNumber; //where condition last
 
 			cmd.ExecuteNonQuery();
 		}
